@@ -796,6 +796,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 					nbd.CurrentTheme = _currentTheme;
 					nbd.Location = _currentTheme.GetLocation( ThemeLocation.TitlePanelAvailableRegion );
 					nbd.Size = this.Size;
+					_paneContentManager.GetDialogManager().RegisterDialog( nbd );
 					_paneContentManager.GetDialogManager().OpenDialog( nbd.Key );
 					Application.DoEvents();
 					InstallMsiFromMaster( _MsiPath );
@@ -889,7 +890,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 		private string FormatMachineName( string machineName )
 		{
 			string targetMachineName = machineName.ToUpper();
-			if ( targetMachineName == Environment.MachineName )
+			if ( String.Compare( targetMachineName, Environment.MachineName, true ) == 0 )
 			{
 				targetMachineName = targetMachineName 
 					+ ' '

@@ -72,9 +72,9 @@ namespace Torrimex.Obdatra.Common.UI
 			}
 		}
 
+		// Shown above the additional text
 		public override string Text
 		{
-			get { return _text; }
 			set
 			{
 				_text = value;
