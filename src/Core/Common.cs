@@ -46,17 +46,24 @@ namespace Torrimex.Obdatra.Common
 		{
 			get
 			{
-				string masterNode = ConfigurationManager.AppSettings["MasterNode"];
-				return masterNode == null ? String.Empty : masterNode;
+				KeyValueConfigurationElement masterNode = OpenConfiguration().AppSettings.Settings["MasterNode"];
+				return masterNode == null ? String.Empty : masterNode.Value;
 			}
 			set
 			{
-				Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+				Configuration config = OpenConfiguration();
 				config.AppSettings.Settings.Remove("MasterNode");
 				config.AppSettings.Settings.Add("MasterNode", value);
 				config.Save(ConfigurationSaveMode.Modified);
-				ConfigurationManager.RefreshSection("appSettings");
 			}
+		}
+
+		// The configuration file that the program's appSettings are read from
+		private static Configuration OpenConfiguration()
+		{
+			ExeConfigurationFileMap map = new ExeConfigurationFileMap();
+			map.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+			return ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
 		}
 	}
 
