@@ -8,9 +8,12 @@ using System.Windows.Forms;
 using Torrimex.Obdatra.Common;
 using Torrimex.Obdatra.Common.UI;
 using Torrimex.Obdatra.EventMediator;
+using Torrimex.Obdatra.EventMediatorInterface;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
 using Torrimex.Obdatra.Example;
+using Torrimex.Obdatra.MSIMetaData;
 using Torrimex.Obdatra.ServerStatusTracking;
+using Torrimex.Toolkit.LanguageTranslation;
 
 using Xunit;
 
@@ -38,6 +41,28 @@ namespace Torrimex.Obdatra.Tests
 		public override void ShowMessageReturn(string message, string title)
 		{
 			Message = message;
+		}
+	}
+
+	public class EventRecorder
+	{
+		public string MasterNodeName;
+		public string PreviousMasterNodeName;
+		public Thread Thread;
+		public NodeStatusRegisterEntry TimedOut;
+
+		[EventHandler(typeof(MasterNodeChangedEventArgs), true)]
+		private void HandleMasterNodeChanged(string current, string previous)
+		{
+			MasterNodeName = current;
+			PreviousMasterNodeName = previous;
+			Thread = Thread.CurrentThread;
+		}
+
+		[EventHandler(typeof(NodeStatusRegisterEntryTimedOutEventArgs), false)]
+		private void HandleTimedOut(NodeStatusRegisterEntry entry)
+		{
+			TimedOut = entry;
 		}
 	}
 
@@ -243,6 +268,86 @@ namespace Torrimex.Obdatra.Tests
 			Assert.True(grid.TopItem.Index > 1);
 			((Button)buttons[(int)NavScrollButton.TopOfList]).PerformClick();
 			Assert.Equal(0, grid.TopItem.Index);
+		}
+
+		[Fact]
+		public void RegisterWorksOutTheFlagsAndPublishesTheirChanges()
+		{
+			EventRecorder recorder = new EventRecorder();
+			EventMediatorFacade.Subscribe(recorder);
+			SetMaster("");
+			NodeStatusRegisterEntry master = Report("RULEMASTER", "RULEMASTER", "2.0.0");
+			Assert.Equal(MasterStatusFlags.MasterSelectionRequired, NodeStatusRegister.Instance.MasterStatusFlags);
+			SetMaster("RULEMASTER");
+			Assert.Equal(MasterStatusFlags.Online, NodeStatusRegister.Instance.LastMasterStatusChangedEventArgs.MasterStatusFlags);
+			Assert.Equal(MasterStatusFlags.MasterSelectionRequired, NodeStatusRegister.Instance.LastMasterStatusChangedEventArgs.PreviousMasterStatusFlags);
+			Assert.Equal("RULEMASTER", recorder.MasterNodeName);
+
+			NodeStatusRegisterEntry node = Report("RULENODE", "OTHERMASTER", "2.0.0");
+			Assert.Equal(MasterStatusFlags.MasterSelectionRequired, NodeStatusRegister.Instance.MasterStatusFlags);
+			node.MasterNode = "RULEMASTER";
+			node.MasterStatusFlags = MasterStatusFlags.MasterSelectionRequired;
+			NodeStatusRegister.Instance.ReportNodeStatus(node);
+			Assert.Equal(MasterStatusFlags.MasterSelectionRequestedByAnyNode, NodeStatusRegister.Instance.MasterStatusFlags);
+			node.IsValid = false;
+			Report("RULEMASTER", "RULEMASTER", "2.1.0");
+			Assert.Equal(MasterStatusFlags.SoftwareTooOld, NodeStatusRegister.Instance.MasterStatusFlags);
+			master = Report("RULEMASTER", "RULEMASTER", "1.10.0");
+			Assert.Equal(MasterStatusFlags.SoftwareTooNew, NodeStatusRegister.Instance.MasterStatusFlags);
+
+			master.EventCreationTime = DateTime.Now.AddMinutes(-1);
+			Pump(1500);
+			EventMediatorFacade.Unsubscribe(recorder);
+			Assert.Same(master, recorder.TimedOut);
+			Assert.Equal(MasterStatusFlags.Offline, NodeStatusRegister.Instance.MasterStatusFlags);
+		}
+
+		[Fact]
+		public void MediatorCallsMarkedMethodsByPositionOnTheGuiThreadUntilUnsubscribed()
+		{
+			Open();
+			EventRecorder recorder = new EventRecorder();
+			EventMediatorFacade.Subscribe(recorder);
+			Thread publisher = new Thread(new ThreadStart(PublishMasterNodeChanged));
+			publisher.Start();
+			while (publisher.IsAlive)
+			{
+				Pump(20);
+			}
+			Assert.Equal("NEW", recorder.MasterNodeName);
+			Assert.Equal("OLD", recorder.PreviousMasterNodeName);
+			Assert.Same(Thread.CurrentThread, recorder.Thread);
+
+			EventMediatorFacade.Unsubscribe(recorder);
+			recorder.MasterNodeName = null;
+			PublishMasterNodeChanged();
+			Assert.Null(recorder.MasterNodeName);
+		}
+
+		[Fact]
+		public void InstallersAreReadAndComparedByVersion()
+		{
+			MakeMsi("version.msi", "12.3.45");
+			int major, minor, micro;
+			MSIVersionRetriever.GetMsiVersionFromSubjectSummaryInfo("version.msi", out major, out minor, out micro);
+			Assert.Equal(new int[] { 12, 3, 45 }, new int[] { major, minor, micro });
+
+			Assert.True(InstallHelper.IsNSUpgradeNewerThanNSImage(1, 10, 0, 1, 9, 9));
+			Assert.False(InstallHelper.IsNSUpgradeNewerThanNSImage(2, 0, 0, 2, 0, 0));
+			Assert.True(InstallHelper.CanInstallNSImageMsi(2, 0, 0));
+			Assert.False(InstallHelper.CanInstallNSUpgradeMsi(1, 99, 99));
+		}
+
+		[Fact]
+		public void TextsComeFromTheStringTableElseTheKey()
+		{
+			Assert.Equal("Yes", LT.Get("True"));
+			Assert.Equal("No such text", LT.Get("No such text"));
+		}
+
+		private static void PublishMasterNodeChanged()
+		{
+			EventMediatorFacade.Publish(new MasterNodeChangedEventArgs("NEW", "OLD"));
 		}
 
 		private static NodeStatusRegisterEntry Report(string machineName, string masterNode, string version)
