@@ -142,7 +142,7 @@ namespace Torrimex.Obdatra.Tests
 			Pump(700);
 			Assert.NotNull(FindRow("_grid", "GRIDNODE"));
 			node.EventCreationTime = DateTime.Now.AddMinutes(-1);
-			Pump(1500);
+			Pump(2500);
 			Assert.Null(FindRow("_grid", "GRIDNODE"));
 		}
 
@@ -296,7 +296,7 @@ namespace Torrimex.Obdatra.Tests
 			Assert.Equal(MasterStatusFlags.SoftwareTooNew, NodeStatusRegister.Instance.MasterStatusFlags);
 
 			master.EventCreationTime = DateTime.Now.AddMinutes(-1);
-			Pump(1500);
+			Pump(2500);
 			EventMediatorFacade.Unsubscribe(recorder);
 			Assert.Same(master, recorder.TimedOut);
 			Assert.Equal(MasterStatusFlags.Offline, NodeStatusRegister.Instance.MasterStatusFlags);

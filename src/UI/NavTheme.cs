@@ -36,15 +36,7 @@ namespace Torrimex.Obdatra.Common.UI
 
 		public int GetDimension(ThemeDimension dimension)
 		{
-			switch (dimension)
-			{
-				case ThemeDimension.ScrollbarWidth:
-					return 60;
-				case ThemeDimension.MenuWidth:
-					return 160;
-				default:
-					return 60;
-			}
+			return (dimension == ThemeDimension.MenuWidth) ? 160 : 60;
 		}
 
 		// DialogTitleFont, else the plain font
