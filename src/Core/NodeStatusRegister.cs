@@ -187,13 +187,16 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 			{
 				Version ownVersion = InstallHelper.ParseVersion(_ownEntry.SoftwareVersion);
 				Version masterVersion = InstallHelper.ParseVersion(masterEntry.SoftwareVersion);
-				if (ownVersion != null && masterVersion != null && ownVersion < masterVersion)
+				if (ownVersion != null && masterVersion != null)
 				{
-					flags |= MasterStatusFlags.SoftwareTooOld;
-				}
-				if (ownVersion != null && masterVersion != null && ownVersion > masterVersion)
-				{
-					flags |= MasterStatusFlags.SoftwareTooNew;
+					if (ownVersion < masterVersion)
+					{
+						flags |= MasterStatusFlags.SoftwareTooOld;
+					}
+					else if (ownVersion > masterVersion)
+					{
+						flags |= MasterStatusFlags.SoftwareTooNew;
+					}
 				}
 			}
 
