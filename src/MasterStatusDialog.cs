@@ -171,7 +171,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 		private MasterStatusFlags _MasterStatusFlags;
 		private MasterStatusFlags _PreviousMasterStatusFlags;
 
-		private static Timer _CloseTimer = new Timer();
+		private Timer _CloseTimer = new Timer();
 		private Timer _RefreshTimer = new Timer();
 
 		private IPaneContentManager _paneContentManager;
@@ -833,6 +833,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 					{
 						FileInfo innerMsiTargetFile = new FileInfo(Path.Combine(outLocation, outermsiName ));
 						FileInfo cabTargetFile = new FileInfo(Path.Combine(outLocation, cabName));
+						innerMsiTargetFile.Directory.Create();
 
 						if (innerMsiTargetFile.Exists)
 						{
@@ -875,6 +876,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 								0, 0, 0, 0,
 								(uint)( WindowOperations.SWP_NOSIZE | WindowOperations.SWP_NOMOVE ));
 						}
+						eexeProcess.Dispose();
 					}
 				}
 			}

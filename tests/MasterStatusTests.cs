@@ -71,6 +71,7 @@ namespace Torrimex.Obdatra.Tests
 	{
 		private TestHost _host;
 		private bool _closed;
+		private object _closedBy;
 
 		public MasterStatusTests()
 		{
@@ -201,7 +202,9 @@ namespace Torrimex.Obdatra.Tests
 		{
 			Directory.CreateDirectory("/UPGRADEMASTER/NSImage");
 			Directory.CreateDirectory("/UPGRADEMASTER/NSUpgrade");
+			// the target folder on D: does not exist yet
 			Directory.CreateDirectory("D:/NSUpgrade");
+			Directory.Delete("D:/NSUpgrade", true);
 			File.Delete("/UPGRADEMASTER/NSImage/NSImage.msi");
 			File.Delete("/UPGRADEMASTER/NSUpgrade/NSUpgrade.msi");
 			File.Delete("D:/NSUpgrade.msi.log");
@@ -247,6 +250,17 @@ namespace Torrimex.Obdatra.Tests
 			SetMaster("TIMERMASTER");
 			Pump(3500);
 			Assert.Null(_host.TopDialog);
+			// shown by itself once more: its own timer closes it, not the first dialog's
+			Report("TIMERMASTER", "TIMERMASTER", "2.0.0");
+			SetMaster("");
+			MasterStatusDialog.ShowMasterStatusDialogIfNecessary(NodeStatusRegister.Instance.LastMasterStatusChangedEventArgs, _host);
+			MasterStatusDialog second = (MasterStatusDialog)_host.TopDialog;
+			MasterStatusDialog.MasterStatusDialogClosed += new EventHandler(Dialog_Closed);
+			SetMaster("TIMERMASTER");
+			Pump(3500);
+			MasterStatusDialog.MasterStatusDialogClosed -= new EventHandler(Dialog_Closed);
+			Assert.Null(_host.TopDialog);
+			Assert.Same(second, _closedBy);
 			ShowOnRequest();
 			Pump(3500);
 			Assert.IsType<MasterStatusDialog>(_host.TopDialog);
@@ -423,6 +437,7 @@ namespace Torrimex.Obdatra.Tests
 		private void Dialog_Closed(object sender, EventArgs e)
 		{
 			_closed = true;
+			_closedBy = sender;
 		}
 	}
 }
