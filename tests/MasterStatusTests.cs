@@ -70,7 +70,6 @@ namespace Torrimex.Obdatra.Tests
 	public class MasterStatusTests : IDisposable
 	{
 		private TestHost _host;
-		private bool _closed;
 		private object _closedBy;
 
 		public MasterStatusTests()
@@ -177,7 +176,7 @@ namespace Torrimex.Obdatra.Tests
 			Assert.Equal("SELECTMASTER", NodeConfigHelper.Instance.MasterNode);
 			Assert.Equal("SELECTMASTER", NodeStatusRegister.Instance.MasterNodeCandidate);
 			Assert.Null(_host.TopDialog);
-			Assert.True(_closed);
+			Assert.NotNull(_closedBy);
 		}
 
 		[Fact]
@@ -436,7 +435,6 @@ namespace Torrimex.Obdatra.Tests
 
 		private void Dialog_Closed(object sender, EventArgs e)
 		{
-			_closed = true;
 			_closedBy = sender;
 		}
 	}
