@@ -393,7 +393,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 
 			NavGridRow ngr = GetMatchingRow( nodeMachineName );
 
-			if (!(_Nodes[nodeMachineName]).IsValid)
+			if (!_Nodes[nodeMachineName].IsValid)
 			{
 				return;
 			}
@@ -419,7 +419,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 					// Check that the selected node is valid
 					NavGridRow ngr = GetMatchingRow( nodeMachineName );
 
-					if ( ( _Nodes[nodeMachineName] ).IsValid )
+					if ( _Nodes[nodeMachineName].IsValid )
 					{
 						PrepareToSetMasterEventArgs ptsmeArgs =
 							new PrepareToSetMasterEventArgs( nodeMachineName );
@@ -868,13 +868,13 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 						// check that setup has come up to the top.
 						eexeProcess.WaitForInputIdle();
 						IntPtr setupHWND = eexeProcess.MainWindowHandle;
-						if (setupHWND != (IntPtr)0)
+						if (setupHWND != IntPtr.Zero)
 						{
 							WindowOperations.SetWindowPos(
 								setupHWND,
 								WindowOperations.HWND_TOPMOST,
 								0, 0, 0, 0,
-								(uint)( WindowOperations.SWP_NOSIZE | WindowOperations.SWP_NOMOVE ));
+								WindowOperations.SWP_NOSIZE | WindowOperations.SWP_NOMOVE);
 						}
 						eexeProcess.Dispose();
 					}
