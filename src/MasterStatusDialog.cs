@@ -209,7 +209,6 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 
 			PopulateDialog(masterStatusFlags, previousMasterStatusFlags, nodeStatusRegister);
 
-			_RefreshTimer = new Timer();
 			_RefreshTimer.Interval = 500;
 			_RefreshTimer.Tick += new EventHandler(this._RefreshTimer_Tick);
 			_RefreshTimer.Start();
@@ -391,8 +390,6 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 			}
 			string nodeMachineName = gridRowCodes[0];
 
-			NavGridRow ngr = GetMatchingRow( nodeMachineName );
-
 			if (!_Nodes[nodeMachineName].IsValid)
 			{
 				return;
@@ -417,8 +414,6 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 					string nodeMachineName = gridRowCodes[0];
 
 					// Check that the selected node is valid
-					NavGridRow ngr = GetMatchingRow( nodeMachineName );
-
 					if ( _Nodes[nodeMachineName].IsValid )
 					{
 						PrepareToSetMasterEventArgs ptsmeArgs =
@@ -809,7 +804,6 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 			try
 			{
 				// Copy the master excecutable into this client.
-				string innermsiName = @msiPath;
 				string outermsiName = Path.GetFileName(msiPath);
 				string basemsiName = Path.GetFileNameWithoutExtension(msiPath);
 
@@ -819,9 +813,9 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 
 				DirectoryInfo devMasterDirectoryInfo = new DirectoryInfo(masterMsiDirPath);
 
-				string inputMsiCabName = innermsiName.Replace(outermsiName,cabName);
+				string inputMsiCabName = msiPath.Replace(outermsiName,cabName);
 
-				FileInfo innerMsiSourceFile = new FileInfo(innermsiName);
+				FileInfo innerMsiSourceFile = new FileInfo(msiPath);
 				FileInfo CabSourceFile = new FileInfo(inputMsiCabName);
 
 				if (devMasterDirectoryInfo.Exists)
@@ -903,8 +897,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 
 		private string FormatMasterMachineName( string masterMachineName )
 		{
-			string masterName = masterMachineName.ToUpper();
-			return masterName;
+			return masterMachineName.ToUpper();
 		}
 
 		private void UpdateDetails()
@@ -915,7 +908,6 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 				return;
 			}
 			string nodeMachineName = gridRowCodes[0];
-			NavGridRow ngr = GetMatchingRow( nodeMachineName );
 
 			NodeStatusRegisterEntry nsre = _Nodes[ nodeMachineName ];
 			string[] t = new string[2];
