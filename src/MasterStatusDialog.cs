@@ -164,8 +164,8 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 		private bool _showInfoLabel;
 		private bool _showSoftwareIncompatibilityLabel;
 
-		// Indicates if the use asked for this form to be shown, up should
-		//  set them as a master or cancel without changing anything.
+		// Indicates if the user asked for this form to be shown, to set
+		//  a master or cancel without changing anything.
 		private bool _FormShownDueToUserRequest;
 
 		private MasterStatusFlags _MasterStatusFlags;
@@ -294,22 +294,22 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 				_gridDetails.CurrentTheme = _currentTheme;
 				_gridScrollButtons.CurrentTheme = _currentTheme;
 
-				Font fEnvironment = _currentTheme.GetFont( "DialogTitleFont" );
+				Font titleFont = _currentTheme.GetFont( "DialogTitleFont" );
 
 				_labelGridTitle.BackColor = _currentTheme.GetColor( "GridTitleBackColor" );
 				_labelGridTitle.ForeColor = _currentTheme.GetColor( "GridTitleForeColor" );
-				_labelGridTitle.Font = fEnvironment;
+				_labelGridTitle.Font = titleFont;
 
 				Color cTitleText = _currentTheme.GetColor( "DialogTitleForeColor" );
 				Color cTitleBackground = _currentTheme.GetColor( "DialogTitleBackColor" );
 
 				_labelInfo.BackColor = cTitleBackground;
 				_labelInfo.ForeColor = cTitleText;
-				_labelInfo.Font = fEnvironment;
+				_labelInfo.Font = titleFont;
 
 				_labelSoftwareIncompatibility.BackColor = cTitleBackground;
 				_labelSoftwareIncompatibility.ForeColor = cTitleText;
-				_labelSoftwareIncompatibility.Font = fEnvironment;
+				_labelSoftwareIncompatibility.Font = titleFont;
 			}
 		}
 
@@ -803,7 +803,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 		{
 			try
 			{
-				// Copy the master excecutable into this client.
+				// Copy the master executable into this client.
 				string outermsiName = Path.GetFileName(msiPath);
 				string basemsiName = Path.GetFileNameWithoutExtension(msiPath);
 
@@ -857,11 +857,11 @@ namespace Torrimex.Obdatra.ServerStatusTracking
                         string startMessage = string.Format( "Executing {0} {1}", psi.FileName, psi.Arguments );
                         TraceLogFilter.Default.WriteLine( TraceLevel.Info, startMessage );
 						
-						Process eexeProcess = Process.Start( psi );
+						Process installerProcess = Process.Start( psi );
 		
 						// check that setup has come up to the top.
-						eexeProcess.WaitForInputIdle();
-						IntPtr setupHWND = eexeProcess.MainWindowHandle;
+						installerProcess.WaitForInputIdle();
+						IntPtr setupHWND = installerProcess.MainWindowHandle;
 						if (setupHWND != IntPtr.Zero)
 						{
 							WindowOperations.SetWindowPos(
@@ -870,7 +870,7 @@ namespace Torrimex.Obdatra.ServerStatusTracking
 								0, 0, 0, 0,
 								WindowOperations.SWP_NOSIZE | WindowOperations.SWP_NOMOVE);
 						}
-						eexeProcess.Dispose();
+						installerProcess.Dispose();
 					}
 				}
 			}
